@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using System.ServiceModel;
@@ -40,6 +41,13 @@ namespace AppServer
                 operation.Behaviors.Add(new ObjectArrayKnown(operation));
             }
             host.Open();
+            // Mono's net.tcp listener checks each new connection against the channels it accepted
+            // before, and throws when one of them was just closed or reset by its client, which loses
+            // the new connection. It only needs that list for that check, so it is kept empty.
+            BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Instance;
+            object listener = ((ChannelDispatcher)host.ChannelDispatchers[0]).Listener;
+            listener = listener.GetType().GetField("inner_listener", hidden).GetValue(listener);
+            listener.GetType().GetField("accepted_channels", hidden).SetValue(listener, new Unkept<IDuplexSessionChannel>());
             Console.WriteLine("listening on " + endpoint.Address);
             while (Console.ReadLine() != null)
             {
@@ -224,6 +232,13 @@ namespace AppServer
         public override XmlObjectSerializer CreateSerializer(Type type, XmlDictionaryString name, XmlDictionaryString ns, IList<Type> knownTypes)
         {
             return new DataContractSerializer(type, name, ns, knownTypes.Concat(new[] { typeof(object[]) }));
+        }
+    }
+
+    class Unkept<T> : SynchronizedCollection<T>
+    {
+        protected override void InsertItem(int index, T item)
+        {
         }
     }
 
