@@ -228,11 +228,6 @@ namespace AppServer
         {
             return new DataContractSerializer(type, name, ns, knownTypes.Concat(new[] { typeof(object[]) }));
         }
-
-        public override XmlObjectSerializer CreateSerializer(Type type, XmlDictionaryString name, XmlDictionaryString ns, IList<Type> knownTypes)
-        {
-            return new DataContractSerializer(type, name, ns, knownTypes.Concat(new[] { typeof(object[]) }));
-        }
     }
 
     class Unkept<T> : SynchronizedCollection<T>
