@@ -91,8 +91,9 @@ namespace KNmPreemBD
 
         #region AS
         /// <summary>
-        /// Retries once after a communication error or timeout. The retry runs outside the try, so
-        /// a second failure reaches the caller as the raw .NET exception, not a COMException.
+        /// After a communication error or timeout the channel is rebuilt and the login replayed, but
+        /// the delta is not sent again, since the server may already have applied it: the failure
+        /// is reported as a COMException, as AS_Execute reports it.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -118,28 +119,12 @@ namespace KNmPreemBD
             catch (System.ServiceModel.CommunicationException InactivoExcepcion)
             {
                 InicializaServer();
-                object objmes = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (objmes == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return objmes;
-                }
+                throw (new System.Runtime.InteropServices.COMException(InactivoExcepcion.Message));
             }
             catch (System.TimeoutException TimeExcepcion)
             {
                 InicializaServer();
-                object objmes = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (objmes == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return objmes;
-                }
+                throw (new System.Runtime.InteropServices.COMException(TimeExcepcion.GetType().FullName + Message));
             }
             catch (Exception e)
             {
@@ -148,8 +133,8 @@ namespace KNmPreemBD
         }
 
         /// <summary>
-        /// Retries once after a communication error or timeout, with the same unwrapped-exception
-        /// behavior on the retry as AS_ApplyUpdates.
+        /// Retries once after a communication error or timeout. The retry runs outside the try, so
+        /// a second failure reaches the caller as the raw .NET exception, not a COMException.
         /// </summary>
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
         {
@@ -601,8 +586,9 @@ namespace KNmPreemBD
         }
 
         /// <summary>
-        /// Retried once after a communication error or timeout. The retry's exceptions are not
-        /// wrapped as COMException.
+        /// Not sent again after a communication error or timeout, since the server may already have
+        /// run the statement: the channel is rebuilt and the login replayed for the next call, and
+        /// the failure is reported as a COMException.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -623,20 +609,12 @@ namespace KNmPreemBD
             catch (System.ServiceModel.CommunicationException InactivoExcepcion)
             {
                 InicializaServer();
-                // The input is cast again from pDataIN so the retry sends the original arguments
-                // no matter what p holds after the failed call.
-                p = (object[])pDataIN;
-                res = com.EjecutarSQL(p, out p, out pStError);
-                pDataOUT = p;
-                return res;
+                throw (new System.Runtime.InteropServices.COMException(InactivoExcepcion.GetType().FullName + "  " + Message));
             }
             catch (System.TimeoutException TimeExcepcion)
             {
                 InicializaServer();
-                p = (object[])pDataIN;
-                res = com.EjecutarSQL(p, out p, out pStError);
-                pDataOUT = p;
-                return res;
+                throw (new System.Runtime.InteropServices.COMException(TimeExcepcion.GetType().FullName + "  " + Message));
             }
             catch (Exception e)
             {

@@ -161,9 +161,6 @@ namespace KNmPreemBD.Tests
         {
             using KNmPreem preem = LoggedIn("eva");
             server.Restart();
-            Assert.Equal(DBNull.Value, Apply(preem, "RETRY", new object[] { 1, "Ana" }, new object[] { 2, "Luis" }));
-
-            server.Restart();
             using (KNmPreem other = LoggedIn("luis"))
             {
                 Apply(other, "RETRY", new object[] { 3, "Eva" }, new object[] { 4, "Juan" });
@@ -171,13 +168,26 @@ namespace KNmPreemBD.Tests
             Assert.Equal(2, Rows("RETRY", preem, -1).Length);
 
             server.Restart();
-            object dataOut;
-            string error;
-            Assert.Equal(0, preem.EjecutarSQL(new object[] { "SELECT 1", 2 }, out dataOut, out error));
-            Assert.Equal("eva", ((object[])dataOut)[1]);
+            Assert.Equal(new object[] { "dato", 8 }, preem.AS_DataRequest("RETRY", new object[] { "dato", 8 }));
+        }
+
+        [Fact]
+        public void DroppedSession_WritesAreNotSentAgainButTheSessionIsRebuilt()
+        {
+            using KNmPreem preem = LoggedIn("eva");
+            server.Restart();
+            object ownerData = null;
+            int errorCount;
+            Assert.Throws<COMException>(() => preem.AS_ApplyUpdates("REENVIO", new object[] { new object[] { 1, "Ana" } }, 0, out errorCount, ref ownerData));
+            Assert.DoesNotContain("AS_ApplyUpdates REENVIO", server.Lines);
+            Apply(preem, "REENVIO", new object[] { 2, "Luis" });
 
             server.Restart();
-            Assert.Equal(new object[] { "dato", 8 }, preem.AS_DataRequest("RETRY", new object[] { "dato", 8 }));
+            object dataOut;
+            string error;
+            Assert.Throws<COMException>(() => preem.EjecutarSQL(new object[] { "SELECT 1", 2 }, out dataOut, out error));
+            Assert.Equal(0, preem.EjecutarSQL(new object[] { "SELECT 1", 2 }, out dataOut, out error));
+            Assert.Equal("eva", ((object[])dataOut)[1]);
         }
 
         [Fact]
