@@ -38,16 +38,15 @@ namespace KNmPreemBD
         /// <summary>
         /// Rebuilds the channel from the last Set_Appserver arguments, then replays the last
         /// ProgramLogin input so the new session is logged in again. Set_Appserver and ProgramLogin
-        /// must both have run first. A result of 1 from the login is raised as a COMException
-        /// carrying the server's error text.
+        /// must both have run first. A result of 1 from the login, or a login that could not reach
+        /// the server, is raised as a COMException carrying the error text.
         /// </summary>
         private void InicializaServer()
         {
-            // The old channel is replaced without being closed or aborted.
             Set_Appserver(g_valueA, g_valueB);
-            // If ProgramLogin meets a communication error or timeout here, it returns 0. So the
-            // reconnect counts as successful and the retry that follows is what fails.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // A communication error or timeout in ProgramLogin returns 0 too, but with p_data_out
+            // set to 0 instead of the server's array.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
             {
                 throw (new System.Runtime.InteropServices.COMException(g_Txterror));
             }
@@ -384,8 +383,8 @@ namespace KNmPreemBD
             catch (System.ServiceModel.CommunicationException InactivoExcepcion)
             {
                 // A communication error or timeout is reported as return value 0, p_data_out set
-                // to 0 and the exception text. It does not throw, which is why InicializaServer
-                // does not detect it.
+                // to 0 and the exception text. It does not throw: InicializaServer tells it from a
+                // login by p_data_out.
                 p_data_out = 0;
                 p_txtError = InactivoExcepcion.Message;
                 return 0;
