@@ -57,6 +57,11 @@ namespace KNmPreemBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            // The previous channel, if any, is aborted so that its connection is released.
+            if (com != null)
+            {
+                ((System.ServiceModel.IClientChannel)(com)).Abort();
+            }
             KactusDiscovery.ServiceWrapper<IKNmPreemWCF> wrapper = new KactusDiscovery.ServiceWrapper<IKNmPreemWCF>(valueA, valueB);
             com = wrapper.Channel;
         }
