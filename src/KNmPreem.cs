@@ -87,7 +87,15 @@ namespace KNmPreemBD
                 }
                 else
                 {
-                    ((System.ServiceModel.ICommunicationObject)(com)).Close();
+                    try
+                    {
+                        ((System.ServiceModel.ICommunicationObject)(com)).Close();
+                    }
+                    catch (System.ServiceModel.CommunicationException)
+                    {
+                        // A dropped session can leave the channel open but not closable.
+                        ((System.ServiceModel.IClientChannel)(com)).Abort();
+                    }
                 }
             }
         }

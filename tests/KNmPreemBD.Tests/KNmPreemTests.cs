@@ -241,7 +241,13 @@ namespace KNmPreemBD.Tests
             closed.Dispose();
             Assert.Throws<COMException>(() => closed.BuscarFechaServidor());
 
-            // On a dropped session the first call fails and the second finds the channel faulted.
+            // On a dropped session the first call fails and leaves the channel open but not closable.
+            KNmPreem dropped = LoggedIn("ana");
+            server.Restart();
+            Assert.Throws<COMException>(() => dropped.BuscarFechaServidor());
+            dropped.Dispose();
+
+            // The second call finds the channel faulted.
             KNmPreem faulted = LoggedIn("ana");
             server.Restart();
             Assert.Throws<COMException>(() => faulted.BuscarFechaServidor());
