@@ -1,8 +1,5 @@
 using System;
 using KNmPreemBD.ServiceReference;
-using System.Security.Cryptography;
-using System.Xml.Serialization;
-using System.Net.Security;
 using System.Runtime.InteropServices;
 
 
