@@ -185,14 +185,14 @@ namespace KNmPreemBD
             {
                 throw (new System.Runtime.InteropServices.COMException(Excepcion.Message));
             }
-            catch (System.ServiceModel.CommunicationException InactivoExcepcion)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 objmes = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
                 Params = "";
                 return objmes;
             }
-            catch (System.TimeoutException TimeExcepcion)
+            catch (System.TimeoutException)
             {
                 InicializaServer();
                 objmes = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p, ref OwnerData);
@@ -233,7 +233,7 @@ namespace KNmPreemBD
             {
                 throw (new System.Runtime.InteropServices.COMException(Excepcion.Message));
             }
-            catch (System.ServiceModel.CommunicationException InactivoExcepcion)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, p);
@@ -261,7 +261,7 @@ namespace KNmPreemBD
             {
                 throw (new System.Runtime.InteropServices.COMException(Excepcion.Message));
             }
-            catch (System.ServiceModel.CommunicationException InactivoExcepcion)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -289,7 +289,7 @@ namespace KNmPreemBD
             {
                 throw (new System.Runtime.InteropServices.COMException(Excepcion.Message));
             }
-            catch (System.ServiceModel.CommunicationException InactivoExcepcion)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -317,7 +317,7 @@ namespace KNmPreemBD
             {
                 throw (new System.Runtime.InteropServices.COMException(Excepcion.Message));
             }
-            catch (System.ServiceModel.CommunicationException InactivoExcepcion)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
