@@ -380,9 +380,8 @@ namespace KNmPreemBD
             try
             {
                 g_data_in = p_data_in;
-                object[] p = (object[])p_data_in;
                 object[] data_out;
-                int err = com.ProgramLogin(p, out data_out, out p_txtError);
+                int err = com.ProgramLogin((object[])p_data_in, out data_out, out p_txtError);
                 p_data_out = data_out;
                 return err;
             }
@@ -513,9 +512,8 @@ namespace KNmPreemBD
         {
             try
             {
-                object[] pStArrPrograma = (object[])pArrPrograma;
                 object[] p;
-                com.BuscarPathProgramaArreglo(pStArrPrograma, pStParams, pStTipUsua, pStCodUsua, out p);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out p);
                 pDataOUT = p;
             }
             catch (System.ServiceModel.FaultException Excepcion)
@@ -543,10 +541,7 @@ namespace KNmPreemBD
         {
             try
             {
-                object[] p = (object[])pDataIN;
-                
-                int res = com.GenerarRMT(p);
-                return res;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException Excepcion)
             {
@@ -573,8 +568,7 @@ namespace KNmPreemBD
         {
             try
             {
-                object[] p = (object[])pDataIN;
-                com.AsignaEmpresa(p);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException Excepcion)
             {
