@@ -161,7 +161,7 @@ namespace KNmPreemBD
 
             // The contract needs object[]. A scalar is wrapped, so 5 is sent as { 5 } and DBNull
             // as { "" }.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 p = (object[])Params;
             }
