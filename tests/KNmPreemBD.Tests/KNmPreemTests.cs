@@ -176,9 +176,7 @@ namespace KNmPreemBD.Tests
         {
             using KNmPreem preem = LoggedIn("eva");
             server.Restart();
-            object ownerData = null;
-            int errorCount;
-            Assert.Throws<COMException>(() => preem.AS_ApplyUpdates("REENVIO", new object[] { new object[] { 1, "Ana" } }, 0, out errorCount, ref ownerData));
+            Assert.Throws<COMException>(() => Apply(preem, "REENVIO", new object[] { 1, "Ana" }));
             Assert.DoesNotContain("AS_ApplyUpdates REENVIO", server.Lines);
             Apply(preem, "REENVIO", new object[] { 2, "Luis" });
 
